@@ -237,7 +237,7 @@ namespace Briteza.Pdm.ObjectRef
         /// <param name="_strReplaceTempFolderName"></param>
         /// <param name="_waitHelper"></param>
         /// <returns></returns>
-        public string GetFileInTempFolder(string _strReplaceTempFolderName, WaitHelper _waitHelper)
+        public string GetFileInTempFolder(string _strReplaceTempFolderName, WaitHelper _waitHelper = null)
         {
             string strTempFolderPath = GetTempFolderPath(_strReplaceTempFolderName);
             PdmDocumentRevRef revRef = new PdmDocumentRevRef(this.m_objRev, null);

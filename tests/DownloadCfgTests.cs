@@ -25,5 +25,19 @@ namespace Briteza.Pdm.ObjectRef.Tests
             ex = Assert.Throws<ITMException>(() => new DownloadCfg() { ClassName = "Briteza.Pdm.ObjectRef.DownloadCfg" }.GetAssociation());
             Assert.Contains("必须实现接口[IDownloadAssociation]", ex.Message);
         }
+
+        [Fact]
+        public void DefaultCheckoutConfigurationBringsTheReferencedPart()
+        {
+            BritezaObject objAsm = m_server.AddDoc("Pdm3DDocument", "pump.sldasm", "asm");
+            m_server.Relate(objAsm, "Pdm3DDocumentReference", m_server.AddDoc("Pdm3DDocument", "shaft.sldprt", "part"));
+            m_server.Start();
+            string strFolder = Path.Combine(m_server.m_strFolder, "dl");
+
+            new PdmDocumentRevRef(objAsm).DownloadFileForCheckOut(strFolder, null);
+
+            Assert.True(File.Exists(Path.Combine(strFolder, "shaft.sldprt")));
+            Assert.Contains("\"ClassName\":\"Briteza.Pdm.ObjectRef.Download_Checkout\"", new WebCommonMgr().ConfigGet("pdm/download/CheckOut.json"));
+        }
     }
 }

@@ -638,7 +638,7 @@ namespace Briteza.Pdm.ObjectRef
                 throw new ITMException((int)emErrorCodeLevel.Error, "空对象不能入库!", "CheckIn");
             }
 
-            IList<BritezaGraphNode> iGraphNodeList = (new WebQueryMgr()).QueryRelatedGraphNode(null, rawObject, _GetRoleA_DocItrFile(),
+            IList<BritezaGraphNode> iGraphNodeList = (new WebQueryMgr()).QueryRelatedGraphNode(null, rawObject, _GetRoleA_DocRevLocker(),
                 null, null, false);
             if (iGraphNodeList.Count != 1)
             {
@@ -686,7 +686,7 @@ namespace Briteza.Pdm.ObjectRef
                 throw new ITMException((int)emErrorCodeLevel.Error, "空对象不能入库!", "CheckIn");
             }
 
-            IList<BritezaGraphNode> iGraphNodeList = (new WebQueryMgr()).QueryRelatedGraphNode(null, rawObject, _GetRoleA_DocItrFile(),
+            IList<BritezaGraphNode> iGraphNodeList = (new WebQueryMgr()).QueryRelatedGraphNode(null, rawObject, _GetRoleA_DocRevLocker(),
                 null, null, false);
             if (iGraphNodeList.Count != 1)
             {

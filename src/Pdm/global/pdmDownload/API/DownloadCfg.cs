@@ -44,21 +44,33 @@ namespace Briteza.Pdm.ObjectRef
 
     public class DownloadCfg_Extract : DownloadCfg
     {
-        public new string ClassName = "Briteza.Pdm.ObjectRef.Download_Extract";
+        public DownloadCfg_Extract()
+        {
+            ClassName = "Briteza.Pdm.ObjectRef.Download_Extract";
+        }
     }
 
     public class DownloadCfg_Checkout: DownloadCfg
     {
-        public new string ClassName = "Briteza.Pdm.ObjectRef.Download_Checkout";
+        public DownloadCfg_Checkout()
+        {
+            ClassName = "Briteza.Pdm.ObjectRef.Download_Checkout";
+        }
     }
 
     public class DownloadCfg_View : DownloadCfg
     {
-        public new string ClassName = "Briteza.Pdm.ObjectRef.Download_View";
+        public DownloadCfg_View()
+        {
+            ClassName = "Briteza.Pdm.ObjectRef.Download_View";
+        }
     }
 
     public class DownloadCfg_Send : DownloadCfg
     {
-        public new string ClassName = "Briteza.Pdm.ObjectRef.Download_Send";
+        public DownloadCfg_Send()
+        {
+            ClassName = "Briteza.Pdm.ObjectRef.Download_Send";
+        }
     }
 }

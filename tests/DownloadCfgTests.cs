@@ -39,5 +39,26 @@ namespace Briteza.Pdm.ObjectRef.Tests
             Assert.True(File.Exists(Path.Combine(strFolder, "shaft.sldprt")));
             Assert.Contains("\"ClassName\":\"Briteza.Pdm.ObjectRef.Download_Checkout\"", new WebCommonMgr().ConfigGet("pdm/download/CheckOut.json"));
         }
+
+        [Fact]
+        public void DownloadByConfigurationName()
+        {
+            BritezaObject objAsm = m_server.AddDoc("Pdm3DDocument", "pump.sldasm", "asm");
+            m_server.Relate(objAsm, "Pdm3DDocumentReference", m_server.AddDoc("Pdm3DDocument", "shaft.sldprt", "part"));
+            m_server.Config("pdm/download/Package.json", "{\"ClassName\":\"Briteza.Pdm.ObjectRef.Download_Extract\"}");
+            m_server.Config("pdm/download/Broken.json", "{ not json");
+            m_server.Start();
+            PdmDocumentRevRef revRef = new PdmDocumentRevRef(objAsm);
+            string strFolder = Path.Combine(m_server.m_strFolder, "dl");
+
+            revRef.Download(strFolder + "1", "Package", null);
+            Assert.Equal(new[] { "pump.sldasm", "shaft.sldprt" }, PdmTestServer.Files(strFolder + "1"));
+            revRef.Download(strFolder + "2", "Broken", null);
+            Assert.Equal(new[] { "pump.sldasm" }, PdmTestServer.Files(strFolder + "2"));
+            Assert.Contains("Download_Normal", new WebCommonMgr().ConfigGet("pdm/download/Broken.json"));
+            revRef.Download(strFolder + "3", "send", null);
+            Assert.Equal(new[] { "pump.sldasm", "shaft.sldprt" }, PdmTestServer.Files(strFolder + "3"));
+            Assert.Contains("Download_Send", new WebCommonMgr().ConfigGet("pdm/download/send.json"));
+        }
     }
 }

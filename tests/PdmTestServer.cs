@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Briteza.Base.Configuration;
 using Briteza.Base.Object;
@@ -107,6 +108,14 @@ namespace Briteza.Pdm.ObjectRef.Tests
                 m_server.Stop();
             }
             Directory.Delete(m_strFolder, true);
+        }
+
+        /// <summary>
+        /// 目录下的所有文件，相对路径
+        /// </summary>
+        public static string[] Files(string _strFolder)
+        {
+            return Directory.GetFiles(_strFolder, "*", SearchOption.AllDirectories).Select(o => o.Substring(_strFolder.Length + 1)).OrderBy(o => o).ToArray();
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace Briteza.Stubs
                 case "FileDownload":
                     return File.ReadAllBytes(m_dctFilePath[_Get((long)_args["id"]).id]);
                 case "FileDownloadByRev":
-                    return File.ReadAllBytes(m_dctFilePath[_ItrFile(_CurrentItr(_Arg(_args, "rev"))).id]);
+                    return File.ReadAllBytes(m_dctFilePath[_ItrFile(_CurrentItrNode(_Arg(_args, "rev")).entity).id]);
                 case "Document3DGetDocForDownload":
                     return _Expand(_Get((long)_args["revId"]), null, new List<string>() { "Pdm3DDocumentReference" }, new HashSet<long>());
                 case "Document3DGetModelByDrw":
@@ -205,7 +205,7 @@ namespace Briteza.Stubs
                     {
                         throw new Exception("文档已出库:" + objRev.GetKeyString() + "，出库目录:" + relLock.GetPropVal("path"));
                     }
-                    BritezaObject objItr = _CurrentItr(objRev);
+                    BritezaObject objItr = _CurrentItrNode(objRev).entity;
                     _Relate(objRev, strKind + "Checkedout", objItr, strKind + "CheckedoutMem", new Dictionary<string, string>()
                         { { "path", (string)_args["path"] }, { "host", (string)_args["host"] }, { "reason", (string)_args["reason"] } });
                     return _Answer(objRev, objItr);
@@ -263,7 +263,7 @@ namespace Briteza.Stubs
             }
             else
             {
-                BritezaGraphNode nodeItr = _Related(_objRev, _strKind + "RevComp").First(n => n.relation.GetPropVal("CurrentItr") == "1");
+                BritezaGraphNode nodeItr = _CurrentItrNode(_objRev);
                 nodeItr.relation.SetPropVal("CurrentItr", "0");
                 nIteration = _Int(nodeItr.entity, "iteration") + 1;
             }
@@ -289,14 +289,17 @@ namespace Briteza.Stubs
             return new WebDocumentMgr.DocumentAnswer() { rev = _objRev, itr = _objItr, file = _ItrFile(_objItr) };
         }
 
-        private BritezaObject _CurrentItr(BritezaObject _objRev)
+        /// <summary>
+        /// 当前版次及其与版本的关系
+        /// </summary>
+        private BritezaGraphNode _CurrentItrNode(BritezaObject _objRev)
         {
             BritezaGraphNode node = _Related(_objRev, _objRev.type + "Comp").FirstOrDefault(n => n.relation.GetPropVal("CurrentItr") == "1");
             if (node == null)
             {
                 throw new Exception("文档找不到当前版次:" + _objRev.GetKeyString());
             }
-            return node.entity;
+            return node;
         }
 
         private BritezaObject _ItrFile(BritezaObject _objItr)

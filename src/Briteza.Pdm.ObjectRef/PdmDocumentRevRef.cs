@@ -657,7 +657,7 @@ namespace Briteza.Pdm.ObjectRef
             if (CommonFunction.ConvertToBool(SysSystemParameterHelper.GetAppStringParameter(BritezaBaseAppInfo.m_strAppInnerName, "UpgreadNotModifyDoc")) &&
                 strMD5HashCode.Equals(MD5, StringComparison.CurrentCultureIgnoreCase))
             {
-                CancelCheckOutItr();
+                CancelCheckOutRev();
                 return;
             }
 
@@ -705,7 +705,7 @@ namespace Briteza.Pdm.ObjectRef
             if (CommonFunction.ConvertToBool(SysSystemParameterHelper.GetAppStringParameter(BritezaBaseAppInfo.m_strAppInnerName, "UpgreadNotModifyDoc")) &&
                 strMD5HashCode.Equals(MD5, StringComparison.CurrentCultureIgnoreCase))
             {
-                CancelCheckOutItr();
+                CancelCheckOutRev();
                 return;
             }
 

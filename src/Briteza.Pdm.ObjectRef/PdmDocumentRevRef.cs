@@ -117,9 +117,9 @@ namespace Briteza.Pdm.ObjectRef
                     return m_dbFileSize;
                 }
                 m_objFile = currentFile;
-                double _dbFileSize = 0.0;
-                double.TryParse(m_objFile.GetPropVal("fileSize"), out _dbFileSize);
-                return Math.Round(_dbFileSize / 1024, 1);
+                double dbFileSize = 0.0;
+                double.TryParse(m_objFile.GetPropVal("fileSize"), out dbFileSize);
+                return Math.Round(dbFileSize / 1024, 1);
             }
         }
 
@@ -679,7 +679,7 @@ namespace Briteza.Pdm.ObjectRef
             rawObject.id = objReBodyRev.id;
         }
 
-        public void CheckInRev(string _strReasion)
+        public void CheckInRev(string _strReason)
         {
             if (rawObject == null)
             {
@@ -723,7 +723,7 @@ namespace Briteza.Pdm.ObjectRef
             new WebDocumentMgr(null).DocumentRevCheckin(rawObject, ref objReBodyRev, ref m_objDocItr, ref m_objFile);
             rawObject.AppendProp(objReBodyRev.properties, true);
 
-            rawObject.SetPropVal("description", _strReasion);
+            rawObject.SetPropVal("description", _strReason);
             rawObject.id = objReBodyRev.id;
         }
 

@@ -85,15 +85,15 @@ namespace Briteza.Pdm.ObjectRef
 
                 Dictionary<String, IList<PdmDocumentItrRef>> mapDirItrs = m_downloader.GetItrs(m_docRevRef);
 
-                PdmDocumentItrRef docRootReCp = new PdmDocumentItrRef(m_docRevRef.currentRev, m_docRevRef.currentItr);
-                docRootReCp.SetFormAssign(m_formAssign);
+                PdmDocumentItrRef docRootItrRef = new PdmDocumentItrRef(m_docRevRef.currentRev, m_docRevRef.currentItr);
+                docRootItrRef.SetFormAssign(m_formAssign);
 
                 if (_bNeedWait)
                 {
-                    waitMine.ResetMsg2("正在下载：" + docRootReCp.GetLabel() + "...");
+                    waitMine.ResetMsg2("正在下载：" + docRootItrRef.GetLabel() + "...");
                 }
                 //下载源文件
-                String strFullPath = m_targetAction.Download(docRootReCp, _strFolderPath, _waitHelper);
+                String strFullPath = m_targetAction.Download(docRootItrRef, _strFolderPath, _waitHelper);
 
                 //下载关联文件
                 foreach (KeyValuePair<String, IList<PdmDocumentItrRef>> keyValue in mapDirItrs)
@@ -108,7 +108,7 @@ namespace Briteza.Pdm.ObjectRef
                     {
                         if (_bNeedWait)
                         {
-                            waitMine.ResetMsg2("正在下载[" + docRootReCp.GetLabel() + "]的关联文件：" + docRefItr.GetLabel() + "...");
+                            waitMine.ResetMsg2("正在下载[" + docRootItrRef.GetLabel() + "]的关联文件：" + docRefItr.GetLabel() + "...");
                         }
                         m_targetAction.Download(docRefItr, strAssociationFolder, _waitHelper);
                     }
@@ -120,9 +120,9 @@ namespace Briteza.Pdm.ObjectRef
                     {
                         if (_bNeedWait)
                         {
-                            waitMine.ResetMsg2("正在" + act.GetActionName() + "：" + docRootReCp.GetLabel() + "...");
+                            waitMine.ResetMsg2("正在" + act.GetActionName() + "：" + docRootItrRef.GetLabel() + "...");
                         }
-                        act.Execute(docRootReCp, strFullPath);
+                        act.Execute(docRootItrRef, strFullPath);
                     }
                 }
 

@@ -19,7 +19,7 @@ namespace Briteza.Pdm.ObjectRef
     /// </summary>
     interface IDownloadDefaultPath
     {
-        string GetDefaultFolderName(BritezaObject _jobj);
+        string GetDefaultFolderName(BritezaObject _objRev);
     }
 
     /// <summary>

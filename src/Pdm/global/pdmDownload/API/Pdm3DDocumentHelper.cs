@@ -107,11 +107,11 @@ namespace Briteza.Pdm.ObjectRef
             //查询子文件夹和相关的图纸的名称                              
             string strName = System.IO.Path.GetFileNameWithoutExtension(_objDrawingDoc.GetPropVal("name"));
             IList<BritezaFilterItem> listFilter = new List<BritezaFilterItem>();
-            BritezaFilterItem i1 = new BritezaFilterItem();
-            listFilter.Add(i1);
-            i1.propName = "name";
-            i1.propValue = strName;
-            i1.op = emCONDITIONOP.LIKE;
+            BritezaFilterItem filterName = new BritezaFilterItem();
+            listFilter.Add(filterName);
+            filterName.propName = "name";
+            filterName.propValue = strName;
+            filterName.op = emCONDITIONOP.LIKE;
 
 
             if (mgr.QueryRelatedGraphNode(null, objFolder, "PdmFolderWith3DDocuments", listFilter)

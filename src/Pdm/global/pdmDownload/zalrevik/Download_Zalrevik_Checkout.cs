@@ -11,7 +11,7 @@ namespace Briteza.Pdm.ObjectRef
 {
     public class Download_Zalrevik_Checkout : IDownloadAssociation, IDownloadDefaultPath
     {
-        public string GetDefaultFolderName(BritezaObject _jobj)
+        public string GetDefaultFolderName(BritezaObject _objRev)
         {
             string strRes = SinglePathMgr.GetInstance().GetCacheCheckoutPath_App();
 
@@ -19,21 +19,21 @@ namespace Briteza.Pdm.ObjectRef
             string strName = "";
             IList<BritezaGraphNode> nodes = null;
 
-            if (_jobj.type.Equals("PdmDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
+            if (_objRev.type.Equals("PdmDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
             {
-                nodes = mgr.QueryRelatedGraphNode(null, _jobj, "PdmDocumentInFolder", null);
+                nodes = mgr.QueryRelatedGraphNode(null, _objRev, "PdmDocumentInFolder", null);
             }
-            else if (_jobj.type.Equals("PdmDrawingRev", System.StringComparison.CurrentCultureIgnoreCase))
+            else if (_objRev.type.Equals("PdmDrawingRev", System.StringComparison.CurrentCultureIgnoreCase))
             {
-                nodes = mgr.QueryRelatedGraphNode(null, _jobj, "PdmDrawingInFolder", null);
+                nodes = mgr.QueryRelatedGraphNode(null, _objRev, "PdmDrawingInFolder", null);
             }
-            else if (_jobj.type.Equals("PdmCappDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
+            else if (_objRev.type.Equals("PdmCappDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
             {
-                nodes = mgr.QueryRelatedGraphNode(null, _jobj, "PdmCappDocumentInFolder", null);
+                nodes = mgr.QueryRelatedGraphNode(null, _objRev, "PdmCappDocumentInFolder", null);
             }
-            else if (_jobj.type.Equals("Pdm3DDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
+            else if (_objRev.type.Equals("Pdm3DDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
             {
-                nodes = mgr.QueryRelatedGraphNode(null, _jobj, "Pdm3DDocumentInFolder", null);
+                nodes = mgr.QueryRelatedGraphNode(null, _objRev, "Pdm3DDocumentInFolder", null);
             }
             if (nodes != null && nodes.Count > 0)
             {

@@ -318,8 +318,6 @@ namespace Briteza.Pdm.ObjectRef
 
         public string Download(string _strFolderPath, string _strCfgName, WaitHelper _waitHelper)
         {
-            new PdmDocumentItrRef(currentRev, currentItr);
-
             var objAssociater = new DownloadAssociater(this, _strCfgName, m_formAssign);
             return objAssociater.DoDownload(_strFolderPath, _waitHelper, true);
         }

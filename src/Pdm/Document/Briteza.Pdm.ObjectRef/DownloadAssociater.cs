@@ -159,15 +159,14 @@ namespace Briteza.Pdm.ObjectRef
 
             try
             {
-                PdmDocumentItrRef docItrReCp = m_docItrRef;
-                docItrReCp.SetFormAssign(m_formAssign);
+                m_docItrRef.SetFormAssign(m_formAssign);
 
                 if (_waitHelper != null)
                 {
-                    _waitHelper.ResetMsg2("正在下载：" + docItrReCp.GetLabel() + "...");
+                    _waitHelper.ResetMsg2("正在下载：" + m_docItrRef.GetLabel() + "...");
                 }
                 //下载源文件
-                String strFullPath = m_targetAction.Download(docItrReCp, _strFolderPath, _waitHelper);
+                String strFullPath = m_targetAction.Download(m_docItrRef, _strFolderPath, _waitHelper);
 
                 //执行下载后操作
                 if (m_lstDownloadAct != null)
@@ -176,9 +175,9 @@ namespace Briteza.Pdm.ObjectRef
                     {
                         if (_waitHelper != null)
                         {
-                            _waitHelper.ResetMsg2("正在" + act.GetActionName() + "：" + docItrReCp.GetLabel() + "...");
+                            _waitHelper.ResetMsg2("正在" + act.GetActionName() + "：" + m_docItrRef.GetLabel() + "...");
                         }
-                        act.Execute(docItrReCp, strFullPath);
+                        act.Execute(m_docItrRef, strFullPath);
                     }
                 }
                 return strFullPath;
@@ -269,8 +268,6 @@ namespace Briteza.Pdm.ObjectRef
 
             if (_curRevRef.currentRev.type.Equals("Pdm3DDocumentRev", StringComparison.CurrentCultureIgnoreCase))   //如果是三维模型文档对象，转为取视图
             {
-                PdmDocumentItrRef docRootReCp = new PdmDocumentItrRef(_curRevRef.currentRev, _curRevRef.currentItr);
-
                 BritezaGraphNode modelWithGraph = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(_curRevRef.currentRev.id);
 
                 if (modelWithGraph == null || modelWithGraph.children == null)

@@ -72,7 +72,6 @@ namespace Briteza.Pdm.ObjectRef
             //根目录为3D文档目录
             if (_curRevRef.currentRev.type.Equals("Pdm3DDocumentRev", System.StringComparison.CurrentCultureIgnoreCase))
             {
-                PdmDocumentItrRef itrRefRoot = new PdmDocumentItrRef(_curRevRef.currentRev, _curRevRef.currentItr);                
                 BritezaGraphNode nodeStructure = PdmWebDRDocument3DMgr.Document3DGetDocForDownload(_curRevRef.currentRev.id);
                 if (nodeStructure == null || nodeStructure.children == null)
                 {

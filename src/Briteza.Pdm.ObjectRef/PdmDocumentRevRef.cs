@@ -13,6 +13,7 @@ using Briteza.Base.CommonDataInfo;
 using Briteza.Base.CommonUI;
 using Briteza.Base.Configuration;
 using System.Net;
+using System.Net.Sockets;
 using Briteza.Base.FunctionAssistant;
 using Briteza.Pdm.Global;
 using Briteza.Pdm.DataHandler;
@@ -375,7 +376,7 @@ namespace Briteza.Pdm.ObjectRef
             IPHostEntry localhost = Dns.GetHostEntry(hostName);
             foreach(IPAddress ipa in localhost.AddressList)
             {
-                if (ipa.AddressFamily.ToString() == "InterNetwork")
+                if (ipa.AddressFamily == AddressFamily.InterNetwork)
                 {
                     addressIP = ipa.ToString(); // IPv4
                     break;
@@ -407,7 +408,7 @@ namespace Briteza.Pdm.ObjectRef
             IPHostEntry localhost = Dns.GetHostEntry(hostName);
             foreach (IPAddress ipa in localhost.AddressList)
             {
-                if (ipa.AddressFamily.ToString() == "InterNetwork")
+                if (ipa.AddressFamily == AddressFamily.InterNetwork)
                 {
                     addressIP = ipa.ToString(); // IPv4
                     break;
@@ -568,7 +569,7 @@ namespace Briteza.Pdm.ObjectRef
             IPHostEntry localhost = Dns.GetHostEntry(hostName);
             foreach (IPAddress ipa in localhost.AddressList)
             {
-                if (ipa.AddressFamily.ToString() == "InterNetwork")
+                if (ipa.AddressFamily == AddressFamily.InterNetwork)
                 {
                     addressIP = ipa.ToString(); // IPv4
                     break;
@@ -600,7 +601,7 @@ namespace Briteza.Pdm.ObjectRef
             IPHostEntry localhost = Dns.GetHostEntry(hostName);
             foreach (IPAddress ipa in localhost.AddressList)
             {
-                if (ipa.AddressFamily.ToString() == "InterNetwork")
+                if (ipa.AddressFamily == AddressFamily.InterNetwork)
                 {
                     addressIP = ipa.ToString(); // IPv4
                     break;

@@ -177,6 +177,13 @@ namespace Briteza.Pdm.ObjectRef.Tests
             string strOut = PdmTestServer.CaptureOut(() => new PdmDocumentItrRef(null, objItr1).DownLoadItrForDownload(strFolder, null));
             Assert.Equal("v1", File.ReadAllText(Path.Combine(strFolder, "a.dwg")));
             Assert.Contains("反写", strOut);
+
+            // 超过2G的文件大小也照常下载
+            PdmDocumentItrRef itrRef = new PdmDocumentItrRef(null, objItr1);
+            itrRef.currentFile.SetPropVal("FILESIZE", "3000000000");
+            File.Delete(Path.Combine(strFolder, "a.dwg"));
+            PdmTestServer.CaptureOut(() => itrRef.DownLoadItrForDownload(strFolder, null));
+            Assert.Equal("v1", File.ReadAllText(Path.Combine(strFolder, "a.dwg")));
         }
 
         [Fact]
@@ -193,6 +200,9 @@ namespace Briteza.Pdm.ObjectRef.Tests
             string strFile = PdmDocumentItrRef.GetPostilFile(lstPostil[0]);
             Assert.Equal(SinglePathMgr.GetInstance().GetCacheViewPath_App() + "/Postil/" + objPostil.GetKeyString() + "/note.txt", strFile.Replace('\\', '/'));
             Assert.Equal("批注", File.ReadAllText(strFile));
+            File.Delete(strFile);
+            lstPostil[0].SetPropVal("FILESIZE", "3000000000");
+            Assert.Equal("批注", File.ReadAllText(PdmDocumentItrRef.GetPostilFile(lstPostil[0])));
             Assert.Equal("批注", File.ReadAllText(PdmDocumentItrRef.GetFileBySysFileID(objPostil.id, m_server.m_strFolder, null)));
         }
     }

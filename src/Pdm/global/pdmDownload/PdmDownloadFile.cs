@@ -49,10 +49,10 @@ namespace Briteza.Pdm.ObjectRef
                 }
             }
             string strSize = m_itrRef.currentFile.GetPropVal("FILESIZE");
-            int iSize = 0;   
-            int.TryParse(strSize, out iSize);
+            long lSize = 0;   
+            long.TryParse(strSize, out lSize);
 
-            if (iSize <= 0)
+            if (lSize <= 0)
             {
                 using (System.IO.File.Create(strDownLoadFilePath))
                 {

@@ -212,8 +212,8 @@ namespace Briteza.Pdm.ObjectRef
             }
 
             string strFileSize = _objRevRef.currentFile.GetPropVal("FILESIZE");
-            int nLength = 0;
-            int.TryParse(strFileSize, out nLength);
+            long nLength = 0;
+            long.TryParse(strFileSize, out nLength);
             if (nLength <= 0)
             {
                 using (System.IO.File.Create(strPathFile)) { };
@@ -371,8 +371,8 @@ namespace Briteza.Pdm.ObjectRef
             }
 
             string strFileSize = _objSysFile.GetPropVal("FILESIZE"); ;
-            int nLength = 0;
-            int.TryParse(strFileSize, out nLength);
+            long nLength = 0;
+            long.TryParse(strFileSize, out nLength);
             if (nLength <= 0)
             {
                 using (System.IO.File.Create(strPathFile)) { };
